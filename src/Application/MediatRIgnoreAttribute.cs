@@ -1,0 +1,9 @@
+using System;
+
+namespace DalleRio.Application
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public class MediatRIgnoreAttribute : Attribute
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Linq;
+
+namespace DalleRio.Application.Resources
+{
+    [AttributeUsage(AttributeTargets.All)]
+    public class ResourceAccessTypesAttribute : Attribute
+    {
+        public ResourceAccessTypes ResourceAccessTypes { get; }
+
+        public ResourceAccessTypesAttribute(ResourceAccessTypes resourceAccessTypes)
+        {
+            ResourceAccessTypes = resourceAccessTypes;
+        }
+    }
+}
