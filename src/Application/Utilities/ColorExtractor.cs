@@ -96,7 +96,7 @@ namespace DalleRio.Application.Utilities
 
         private static List<Cluster> KMeansCluster(List<Rgb24> colors, int k)
         {
-            Random random = new();
+            System.Random random = new();
             List<Cluster> clusters = new();
 
             for (int i = 0; i < k; i++)

@@ -1,0 +1,8 @@
+namespace DalleRio.Application.Caching;
+
+[Flags]
+public enum CacheInvalidationLocations
+{
+    Local = 1,
+    Distributed = 2
+}

@@ -1,0 +1,7 @@
+namespace DalleRio.Application.Common
+{
+	public interface IAppIdProvider
+	{
+		string AppId { get; set; }
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace DalleRio.Application.Common
+{
+	public interface IDateTime
+	{
+		DateTime UtcNow { get; }
+	}
+}

@@ -1,0 +1,8 @@
+namespace DalleRio.Application.Environments
+{
+	public enum EnvironmentIdentifiers
+	{
+		Development,
+		WestEurope
+	}
+}

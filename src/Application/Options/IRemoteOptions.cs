@@ -1,0 +1,5 @@
+namespace DalleRio.Application.Options;
+
+public interface IRemoteOptions : IOptions
+{
+}

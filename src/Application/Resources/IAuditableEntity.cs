@@ -1,0 +1,6 @@
+namespace DalleRio.Application.Resources
+{
+    public interface IAuditableEntity
+    {
+    }
+}

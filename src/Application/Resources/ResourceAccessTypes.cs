@@ -1,0 +1,9 @@
+namespace DalleRio.Application.Resources
+{
+    public enum ResourceAccessTypes
+    {
+        Created,
+        Updated,
+        Deleted
+    }
+}

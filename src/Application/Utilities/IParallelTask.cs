@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace DalleRio.Application.Utilities
+{
+    internal interface IParallelTask
+    {
+        Task RunAsync();
+    }
+}

@@ -1,0 +1,10 @@
+namespace DalleRio.Domain.Organisations.ValueObjects
+{
+	public enum ResourceType
+	{
+		Store,
+		Product,
+		Order,
+		Customer
+	}
+}
