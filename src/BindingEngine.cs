@@ -120,8 +120,7 @@ public static class BindingEngine
 
                 foreach (var binding in item.Bindings)
                 {
-                    // No newline is appended, so every entry ends up on the same line.
-                    error += $"  - {binding.Implementation.FullName}: {binding.BindingType.ToDescription()}";
+                    error += $"  - {binding.Implementation.FullName}: {binding.BindingType.ToDescription()}{Environment.NewLine}";
                 }
 
                 serviceTypeBindingValidationErrors.Errors.Add(error);

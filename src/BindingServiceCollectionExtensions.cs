@@ -58,7 +58,11 @@ public static class BindingServiceCollectionExtensions
             return services;
         }
 
+        /// <summary>
+        /// Builds a provider that checks every registration can be constructed, and throws when one can not.
+        /// </summary>
         public static void ValidateServiceCollection(IServiceCollection services)
         {
+            services.BuildServiceProvider(new ServiceProviderOptions { ValidateOnBuild = true, ValidateScopes = true }).Dispose();
         }
     }

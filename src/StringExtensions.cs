@@ -64,13 +64,12 @@ public static class StringExtensions
     }
 
     /// <summary>
-    /// The pattern is converted before the equality check, so a key is compared against the regex
-    /// text, not the raw template. A null pattern becomes "^$", so a null key never matches.
+    /// The key is compared with the pattern as given before the converted pattern is matched, so a
+    /// key holding regex characters still matches itself. A null key never matches.
     /// </summary>
     public static bool IsAMQPMatch( this string key, string pattern )
     {
-        pattern = ToAMQPPattern( pattern );
-        return key == pattern || ( key != null && pattern != null && Regex.IsMatch( key, pattern ) );
+        return key != null && ( key == pattern || Regex.IsMatch( key, ToAMQPPattern( pattern ) ) );
     }
 
     /// <summary>
@@ -89,7 +88,7 @@ public static class StringExtensions
     {
         str.ThrowIfNull( propertyName );
 
-        if ( str.IsNotNullOrEmpty( ) )
+        if ( str.IsNullOrEmpty( ) )
             throw new ArgumentException( $"Property `{propertyName}` can not be empty.", propertyName );
     }
 
@@ -98,7 +97,7 @@ public static class StringExtensions
         str.ThrowIfNull( propertyName );
         str.ThrowIfNullOrEmpty( propertyName );
 
-        if ( str.IsNotNullOrWhiteSpace( ) )
+        if ( str.IsNullOrWhiteSpace( ) )
             throw new ArgumentException( $"Property `{propertyName}` can not be a whitespace.", propertyName );
     }
 

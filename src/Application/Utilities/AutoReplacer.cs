@@ -51,7 +51,7 @@ namespace DalleRio.Application.Utilities
 
         public AutoReplacer Copy()
         {
-            return new AutoReplacer(_keyGenerator, _valuesToReplace);
+            return new AutoReplacer(_keyGenerator, new Dictionary<string, string>(_valuesToReplace));
         }
 
         public string Replace(string content)
