@@ -4,7 +4,8 @@ using Microsoft.Extensions.DependencyInjection;
 namespace DalleRio.Application.Clients;
 
 /// <summary>
-/// Registers typed clients that always accept JSON and share a base address.
+/// Registers typed clients that always accept JSON and share a base address; their requests go through
+/// BaseMessageHandler, which runs the registered IDefaultHeaderProviders.
 /// </summary>
 public static class ClientServiceCollectionExtensions
 {
@@ -19,7 +20,7 @@ public static class ClientServiceCollectionExtensions
             // Runs after the defaults, so it can override the base address or headers; null is
             // allowed.
             configureClient?.Invoke(options);
-        });
+        }).AddHttpMessageHandler(provider => new BaseMessageHandler(provider.GetServices<IDefaultHeaderProvider>()));
     }
 
     /// <summary>
@@ -33,6 +34,6 @@ public static class ClientServiceCollectionExtensions
         {
             options.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             options.BaseAddress = baseAddress;
-        });
+        }).AddHttpMessageHandler(provider => new BaseMessageHandler(provider.GetServices<IDefaultHeaderProvider>()));
     }
 }
