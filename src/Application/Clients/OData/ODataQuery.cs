@@ -197,7 +197,7 @@ namespace DalleRio.Application.Clients.OData
                     var parent = StripConversions(member.Expression);
                     if (parent == _parameter) return member.Member.Name;
 
-                    var parentPath = parent is null ? null : GetMemberPath(parent);
+                    var parentPath = GetMemberPath(parent);
                     return parentPath is null ? null : $"{parentPath}/{member.Member.Name}";
                 }
 
