@@ -78,9 +78,9 @@ public static class StringExtensions
     /// </summary>
     public static string ToAMQPPattern( this string template )
     {
-        return "^" + template?
-               .Replace( "*", "([^.]+)" )?
-               .Replace( "#", @"([^.]+\.?)+" )
+        return "^" + Regex.Escape( template ?? string.Empty )
+               .Replace( @"\*", "([^.]+)" )
+               .Replace( @"\#", @"[^.]+(\.[^.]+)*" )
                + "$";
     }
 

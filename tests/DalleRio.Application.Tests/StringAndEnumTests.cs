@@ -39,9 +39,15 @@ public class StringAndEnumTests
     }
 
     [Fact]
-    public void AmqpPatterns()
+    public async Task AmqpPatterns()
     {
-        Assert.Equal("^order.([^.]+)$", "order.*".ToAMQPPattern());
+        Assert.Equal(@"^order\.([^.]+)$", "order.*".ToAMQPPattern());
+        Assert.Equal("^$", ((string)null).ToAMQPPattern());
+        Assert.False("storeSettings1".IsAMQPMatch("store.*"));
+        Assert.False("product1price".IsAMQPMatch("*.price"));
+        Assert.True("price(2).eur".IsAMQPMatch("price(2).*"));
+        Assert.True("order.paid".IsAMQPMatch("order.#"));
+        Assert.False(await Task.Run(() => ("order." + Guid.NewGuid().ToString("N")).IsAMQPMatch("order.#.paid")).WaitAsync(TimeSpan.FromSeconds(5)));
         Assert.True("order.paid".IsAMQPMatch("order.*"));
         Assert.False("order.paid.cash".IsAMQPMatch("order.*"));
         Assert.True("order.paid.cash".IsAMQPMatch("order.#"));
