@@ -63,6 +63,10 @@ public class ClientTests
         public Task<ApiClientResponse<Item>> Patch(Item item) => PatchAsync<Item, Item>("/patch", item);
         public Task<ApiClientResponse> Delete() => DeleteAsync("/delete");
         public Task<ApiClientResponse> PostEmpty() => PostAsync("/empty");
+        public Task<ApiClientResponse<Item>> PostNothing() => PostAsync<Item>("/post");
+        public Task<ApiClientResponse<Item>> PutNothing() => PutAsync<Item>("/put");
+        public Task<ApiClientResponse> PutEmpty() => PutAsync("/put");
+        public Task<ApiClientResponse> PatchEmpty() => PatchAsync("/patch");
     }
 
     private static readonly Guid ItemId = Guid.NewGuid();
@@ -182,5 +186,18 @@ public class ClientTests
         var unreadable = await client.Get("/get");
         Assert.Null(unreadable.Content);
         Assert.Equal("not json", await unreadable.GetContentAsync());
+    }
+
+    [Fact]
+    public async Task BodyLessVerbsSendAnEmptyBody()
+    {
+        var client = new VerbClient(new HttpClient(_stub) { BaseAddress = new Uri("http://api.test/") });
+        _stub.Respond = request => Json(HttpStatusCode.OK, new { name = request.Method.Method });
+
+        Assert.Equal("POST", (await client.PostNothing()).Content.Name);
+        Assert.Equal("PUT", (await client.PutNothing()).Content.Name);
+        Assert.True((await client.PutEmpty()).Success);
+        Assert.True((await client.PatchEmpty()).Success);
+        Assert.Equal(new[] { "POST ", "PUT ", "PUT ", "PATCH " }, _stub.Requests.Select(i => $"{i.Request.Method} {i.Body}"));
     }
 }

@@ -43,9 +43,7 @@ public abstract class ApiClient
 
     protected virtual async Task<ApiClientResponse<TResponseModel>> PostAsync<TResponseModel>(string uri)
     {
-        // The serializer options are passed as the request body here, so they are sent as JSON
-        // content.
-        var response = await HttpClient.PostAsJsonAsync(uri, JsonSerializerOptions);
+        var response = await HttpClient.PostAsync(uri, new StringContent(string.Empty));
         return await HandleResponseMessage<TResponseModel>(response);
     }
 
@@ -65,8 +63,7 @@ public abstract class ApiClient
 
     protected virtual async Task<ApiClientResponse<TResponseModel>> PutAsync<TResponseModel>(string requestUri)
     {
-        // As with the body-less POST, the options object becomes the JSON body.
-        var response = await HttpClient.PutAsJsonAsync(requestUri, JsonSerializerOptions);
+        var response = await HttpClient.PutAsync(requestUri, new StringContent(string.Empty));
         return await HandleResponseMessage<TResponseModel>(response);
     }
 
@@ -78,8 +75,7 @@ public abstract class ApiClient
 
     protected virtual async Task<ApiClientResponse> PutAsync(string requestUri)
     {
-        // The StringContent instance itself is serialized as JSON, not sent as an empty body.
-        var response = await HttpClient.PutAsJsonAsync(requestUri, new StringContent(string.Empty), JsonSerializerOptions);
+        var response = await HttpClient.PutAsync(requestUri, new StringContent(string.Empty));
         return await HandleResponseMessage(response);
     }
 
@@ -98,7 +94,7 @@ public abstract class ApiClient
 
     protected virtual async Task<ApiClientResponse> PatchAsync(string requestUri)
     {
-        var response = await HttpClient.PatchAsJsonAsync(requestUri, new StringContent(string.Empty), JsonSerializerOptions);
+        var response = await HttpClient.PatchAsync(requestUri, new StringContent(string.Empty));
         return await HandleResponseMessage(response);
     }
 
