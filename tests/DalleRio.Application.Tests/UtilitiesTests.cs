@@ -58,6 +58,11 @@ public class UtilitiesTests
         var (baseColor, secondaryColors) = ColorExtractor.ExtractColors(image, 1);
         Assert.Equal(new Rgb24(133, 0, 66), baseColor);
         Assert.Single(secondaryColors);
+        var mostlyRed = Base64Png(Enumerable.Repeat(red, 9).Append(blue).ToArray());
+        for (var run = 0; run < 100; run++)
+        {
+            Assert.Equal(red, ColorExtractor.ExtractColors(mostlyRed, 2).baseColor);
+        }
 
         Assert.Equal(new Rgb24(255, 128, 0), ColorExtractor.ConvertToRgb24("#FF8000"));
         Assert.Equal(new Rgb24(255, 128, 0), ColorExtractor.ConvertToRgb24("#ff800080"));

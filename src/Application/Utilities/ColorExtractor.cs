@@ -28,7 +28,7 @@ namespace DalleRio.Application.Utilities
                 }
             }
 
-            var clusters = KMeansCluster(colors, colorCount);
+            var clusters = KMeansCluster(colors, colorCount).OrderByDescending(i => i.Points.Count).ToList();
 
             var baseColor = clusters.First().Centroid;
             var secondaryColors = clusters.Select(i => i.Centroid).ToList();
