@@ -94,7 +94,7 @@ namespace DalleRio
             // A property that doesn't exist makes the null-conditional call yield null, so the
             // method returns default instead of throwing.
             var result =
-                (TValue?) target!.GetType()
+                target!.GetType()
                     .GetProperty(
                         propertyName,
                         BindingFlags.NonPublic |
@@ -102,13 +102,13 @@ namespace DalleRio
                         BindingFlags.FlattenHierarchy)
                     ?.GetValue(target);
 
-            return result ?? default;
+            return result == null ? default : (TValue) result;
         }
 
         public static TValue? GetPropertyValue<T, TValue>(this T target, string propertyName)
         {
             var result =
-                (TValue?) target!.GetType()
+                target!.GetType()
                     .GetProperty(
                         propertyName,
                         BindingFlags.Public |
@@ -116,7 +116,7 @@ namespace DalleRio
                         BindingFlags.FlattenHierarchy)
                     ?.GetValue(target);
 
-            return result ?? default;
+            return result == null ? default : (TValue) result;
         }
 
         public static void SetPropertyValue<T, TValue>(this T target, string propertyName, TValue value)

@@ -120,6 +120,8 @@ public class ExtensionTests
         Assert.Throws<ArgumentException>(() => sample.GetPrivateField("missing"));
         Assert.Equal("h", sample.GetPrivatePropertyValue<Sample, string>("Hidden"));
         Assert.Null(sample.GetPropertyValue<Sample, string>("Missing"));
+        Assert.Equal(0, sample.GetPropertyValue<Sample, int>("Missing"));
+        Assert.Equal(0, sample.GetPrivatePropertyValue<Sample, int>("Missing"));
         sample.SetPropertyValue("Name", "m");
         Assert.Equal("m", sample.GetPropertyValue<Sample, string>("Name"));
         sample.SetPropertyValueAsNull("Name");
