@@ -64,12 +64,12 @@ public static class StringExtensions
     }
 
     /// <summary>
-    /// The key is compared with the pattern as given before the converted pattern is matched, so a
-    /// key holding regex characters still matches itself. A null key never matches.
+    /// The pattern is escaped before it is matched, so a key holding regex characters still matches
+    /// itself. A null key never matches.
     /// </summary>
     public static bool IsAMQPMatch( this string key, string pattern )
     {
-        return key != null && ( key == pattern || Regex.IsMatch( key, ToAMQPPattern( pattern ) ) );
+        return key != null && Regex.IsMatch( key, ToAMQPPattern( pattern ) );
     }
 
     /// <summary>
