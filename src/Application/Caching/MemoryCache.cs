@@ -18,7 +18,10 @@ public class MemoryCache : ICache
     /// <summary>
     /// Returns a copy, so callers can enumerate it while the cache adds or removes keys.
     /// </summary>
-    public List<string> Keys => _keys.ToList();
+    public List<string> Keys
+    {
+        get { lock (_keys) return _keys.ToList(); }
+    }
 
     /// <summary>
     ///     List of cache keys because IMemeryCache doesn't provide a way to list all keys.
@@ -57,8 +60,9 @@ public class MemoryCache : ICache
 
             _logger.Debug("[Cache] Added cache with key `{CacheKey}`.", key);
 
-            if (!_keys.Contains(key))
-                _keys.Add(key);
+            lock (_keys)
+                if (!_keys.Contains(key))
+                    _keys.Add(key);
 
             return value;
         });
@@ -85,7 +89,9 @@ public class MemoryCache : ICache
 
             _logger.Debug("[Cache] Added cache with key `{CacheKey}`.", key);
 
-            _keys.Add(key);
+            lock (_keys)
+                if (!_keys.Contains(key))
+                    _keys.Add(key);
             return value;
         });
     }
@@ -103,8 +109,9 @@ public class MemoryCache : ICache
     {
         _memoryCache.Set(key, value);
 
-        if (!_keys.Contains(key))
-            _keys.Add(key);
+        lock (_keys)
+            if (!_keys.Contains(key))
+                _keys.Add(key);
 
         return Task.CompletedTask;
     }
@@ -113,16 +120,17 @@ public class MemoryCache : ICache
     {
         // The matches are materialised with ToList first because removing from _keys while
         // enumerating it would throw.
-        _keys
-            .Where(i => i.IsAMQPMatch(key))
-            .ToList()
-            .ForEach(i =>
-            {
-                _memoryCache.Remove(i);
-                // The key is removed here directly, so the eviction callback's RemoveAll for the
-                // same key then finds nothing left to remove.
-                _keys.Remove(i);
-            });
+        lock (_keys)
+            _keys
+                .Where(i => i.IsAMQPMatch(key))
+                .ToList()
+                .ForEach(i =>
+                {
+                    _memoryCache.Remove(i);
+                    // The key is removed here directly, so the eviction callback's RemoveAll for the
+                    // same key then finds nothing left to remove.
+                    _keys.Remove(i);
+                });
 
         return Task.CompletedTask;
     }
@@ -132,10 +140,11 @@ public class MemoryCache : ICache
 
     private void HandlePostEviction(object key, object value, EvictionReason reason, object state)
     {
-        // A Replaced entry still exists under the same key with a new value, so its key stays
-        // listed; every other reason means the key is gone.
-        if (reason != EvictionReason.Replaced)
-            _keys.RemoveAll(i => i == key.ToString());
+        // The callback runs later on another thread, so the key stays listed while the cache
+        // holds an entry under it: a replaced entry, or one created again since it left.
+        lock (_keys)
+            if (!_memoryCache.TryGetValue(key, out _))
+                _keys.RemoveAll(i => i == key.ToString());
 
         var evictionReason = reason switch
         {
