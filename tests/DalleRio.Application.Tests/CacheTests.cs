@@ -63,6 +63,36 @@ public class CacheTests
     }
 
     [Fact]
+    public async Task EntriesCreatedAgainStayListedUntilRemoved()
+    {
+        var keys = Enumerable.Range(0, 10).SelectMany(i => new[] { $"slot.{i}", $"table.{i}" }).ToList();
+        foreach (var key in keys.Where(i => i.StartsWith("slot")))
+            Cache.GetOrCreate(key, options =>
+            {
+                options.AbsoluteExpirationRelativeToNow = TimeSpan.FromMilliseconds(50);
+                return 1;
+            });
+        await Task.Delay(100);
+
+        foreach (var key in keys)
+        {
+            if (key.StartsWith("slot"))
+                Cache.GetOrCreate(key, _ => 2);
+            else
+            {
+                await Cache.GetOrCreateAsync(key, _ => Task.FromResult(1));
+                await Cache.RemoveAsync(key);
+                await Cache.GetOrCreateAsync(key, _ => Task.FromResult(2));
+            }
+        }
+        await Task.Delay(200);
+
+        Assert.Equal(keys.Order(), Keys.Order());
+        await Cache.RemoveAsync(new[] { "slot.*", "table.*" });
+        Assert.All(keys, key => Assert.False(Cache.TryGet(key, out int _)));
+    }
+
+    [Fact]
     public async Task InvalidatorRemovesThroughTheCache()
     {
         await Cache.SetAsync("price(2)", 2);
