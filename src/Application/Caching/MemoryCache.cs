@@ -44,7 +44,7 @@ public class MemoryCache : ICache
             return value;
         }
 
-        return await _memoryCache.GetOrCreateAsync(key, async entry =>
+        value = await _memoryCache.GetOrCreateAsync(key, async entry =>
         {
             var options = new CacheEntryOptions();
             T value = await factory(options);
@@ -60,12 +60,16 @@ public class MemoryCache : ICache
 
             _logger.Debug("[Cache] Added cache with key `{CacheKey}`.", key);
 
-            lock (_keys)
-                if (!_keys.Contains(key))
-                    _keys.Add(key);
-
             return value;
         });
+
+        // Listed only once the entry is stored, so an old entry's eviction callback that runs
+        // before then cannot drop the key of the new one.
+        lock (_keys)
+            if (!_keys.Contains(key))
+                _keys.Add(key);
+
+        return value;
     }
 
     public T GetOrCreate<T>(string key, Func<CacheEntryOptions, T> factory)
@@ -76,7 +80,7 @@ public class MemoryCache : ICache
             return value;
         }
 
-        return _memoryCache.GetOrCreate(key, entry =>
+        value = _memoryCache.GetOrCreate(key, entry =>
         {
             var options = new CacheEntryOptions();
             value = factory(options);
@@ -89,11 +93,15 @@ public class MemoryCache : ICache
 
             _logger.Debug("[Cache] Added cache with key `{CacheKey}`.", key);
 
-            lock (_keys)
-                if (!_keys.Contains(key))
-                    _keys.Add(key);
             return value;
         });
+
+        // Listed only once the entry is stored, as in GetOrCreateAsync.
+        lock (_keys)
+            if (!_keys.Contains(key))
+                _keys.Add(key);
+
+        return value;
     }
 
     public bool TryGet<T>(string key, out T value)
