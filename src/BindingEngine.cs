@@ -204,7 +204,7 @@ public static class BindingEngine
     {
         if (!factory.IsNull())
         {
-            factory.Target.ToString();
+            factory.Target?.ToString();
         }
     }
 
@@ -212,7 +212,7 @@ public static class BindingEngine
     {
         if (!factory.IsNull())
         {
-            factory.Target.ToString();
+            factory.Target?.ToString();
         }
     }
 }

@@ -58,6 +58,15 @@ public class FactoryMade : IFactoryMade
     public static Func<IServiceProvider, object> Factory => _ => new FactoryMade("factory");
 }
 
+[Binding(typeof(MethodGroupMade))]
+public class MethodGroupMade
+{
+    [BindingFactory(typeof(MethodGroupMade))]
+    public static Func<IServiceProvider, object> Factory => Create;
+
+    private static object Create(IServiceProvider provider) => new MethodGroupMade();
+}
+
 public class BindingTests
 {
     internal static IServiceCollection Services() => new ServiceCollection()
@@ -76,6 +85,7 @@ public class BindingTests
         Assert.Equal(ServiceLifetime.Singleton, services.Single(i => i.ServiceType == typeof(IGreeter)).Lifetime);
         Assert.Equal(new[] { typeof(SecondStep), typeof(FirstStep) }, provider.GetServices<IStep>().Select(i => i.GetType()));
         Assert.Equal("factory", provider.GetRequiredService<IFactoryMade>().Origin);
+        Assert.NotNull(provider.GetRequiredService<MethodGroupMade>());
         Assert.IsType<DefaultDateTime>(provider.GetRequiredService<IDateTime>());
     }
 
