@@ -37,6 +37,9 @@ public class ConfigurationTests
             File.WriteAllText(Path.Combine(root, Sources[source]), $"{{\"DalleRioTest\":{json}}}");
         }
         Keys(5).ForEach(i => System.Environment.SetEnvironmentVariable(i.Key.Replace(":", "__"), i.Value));
+        var console = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(output);
         try
         {
             using var host = Builder(root, "DalleRio.Connect.Client")
@@ -46,9 +49,12 @@ public class ConfigurationTests
             var configuration = host.Services.GetService(typeof(IConfiguration)) as IConfiguration;
 
             Assert.Equal(Sources, Enumerable.Range(0, Sources.Length).Select(i => configuration[$"DalleRioTest:K{i}"]));
+            Assert.Contains("K7=", output.ToString());
+            Assert.DoesNotContain("=delegate", output.ToString());
         }
         finally
         {
+            Console.SetOut(console);
             Keys(5).ForEach(i => System.Environment.SetEnvironmentVariable(i.Key.Replace(":", "__"), null));
         }
     }

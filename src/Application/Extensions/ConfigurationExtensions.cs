@@ -106,9 +106,10 @@ namespace DalleRio.Application.Extensions
 				config.AddJsonFile($"appsettings.local.json", true, false);
 
 				// Builds the configuration once only to print its debug view, which lists every
-				// key with its value and source.
+				// key with its source. The values are masked, as they may hold passwords and
+				// connection strings.
 				Console.WriteLine(
-					$"{Environment.NewLine}Configuration debug view{Environment.NewLine}{config.Build().GetDebugView()}{Environment.NewLine}{Environment.NewLine}");
+					$"{Environment.NewLine}Configuration debug view{Environment.NewLine}{config.Build().GetDebugView(_ => "***")}{Environment.NewLine}{Environment.NewLine}");
 			});
 		}
 	}
