@@ -30,17 +30,17 @@ public static class CultureInfoExtensions
     }
 
     /// <summary>
-    /// ToLocalTime treats an Unspecified kind as UTC. Only the pattern comes from the culture;
-    /// month and day names still follow the current culture.
+    /// ToLocalTime treats an Unspecified kind as UTC. The pattern, separators and names come from
+    /// the culture.
     /// </summary>
     public static string ShortDateLocal(this DateTime date, CultureInfo culture)
     {
-        return date.ToLocalTime().ToString(culture.DateTimeFormat.ShortDatePattern);
+        return date.ToLocalTime().ToString(culture.DateTimeFormat.ShortDatePattern, culture);
     }
 
     public static string ShortTimeLocal(this DateTime date, CultureInfo culture)
     {
-        return date.ToLocalTime().ToString(culture.DateTimeFormat.ShortTimePattern);
+        return date.ToLocalTime().ToString(culture.DateTimeFormat.ShortTimePattern, culture);
     }
 
     public static string ShortDateLocal(this DateTime date)
@@ -62,14 +62,14 @@ public static class CultureInfoExtensions
     {
         var convertedDateTime = TimeZoneInfo.ConvertTimeFromUtc(date.ToUniversalTime(), timeZone ?? TimeZoneInfo.Local);
             
-        return convertedDateTime.ToString((culture ?? CultureInfo.CurrentCulture).DateTimeFormat.ShortDatePattern);
+        return convertedDateTime.ToString((culture ?? CultureInfo.CurrentCulture).DateTimeFormat.ShortDatePattern, culture);
     }
 
     public static string ShortTime(this DateTime date, CultureInfo culture = null, TimeZoneInfo timeZone = null)
     {
         var convertedDateTime = TimeZoneInfo.ConvertTimeFromUtc(date.ToUniversalTime(), timeZone ?? TimeZoneInfo.Local);
 
-        return convertedDateTime.ToString((culture ?? CultureInfo.CurrentCulture).DateTimeFormat.ShortTimePattern);
+        return convertedDateTime.ToString((culture ?? CultureInfo.CurrentCulture).DateTimeFormat.ShortTimePattern, culture);
     }
 
     public static string ShortDateTime(this DateTime date, CultureInfo cultureInfo = null, TimeZoneInfo timeZone = null)

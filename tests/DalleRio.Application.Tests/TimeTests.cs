@@ -60,6 +60,21 @@ public class TimeTests
         Assert.Equal("00:30", lateEvening.ShortTime(German, PlusOne));
         Assert.Equal("11.03.2024 00:30", lateEvening.ShortDateTime(German, PlusOne));
 
+        var current = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("fi-FI");
+        try
+        {
+            var american = new CultureInfo("en-US");
+            var shifted = new DateTime(2024, 3, 11, 0, 30, 0);
+            Assert.Equal(shifted.ToString("d", american) + " " + shifted.ToString("t", american), lateEvening.ShortDateTime(american, PlusOne));
+            Assert.Equal(lateEvening.ToLocalTime().ToString("t", american), lateEvening.ShortTimeLocal(american));
+            Assert.Equal(lateEvening.ToLocalTime().ToString("d", american), lateEvening.ShortDateLocal(american));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = current;
+        }
+
         var today = DateTime.SpecifyKind(DateTime.UtcNow.Date.AddHours(10), DateTimeKind.Utc);
         Assert.Equal("11:00", today.GetTimeOrDateTimeString(German, PlusOne));
         Assert.Equal(today.AddDays(-2).ToString("dd.MM.yyyy") + " 11:00", today.AddDays(-2).GetTimeOrDateTimeString(German, PlusOne));
