@@ -147,13 +147,14 @@ public static class EnumerableExtensions
     }
 
     /// <summary>
-    /// The tasks are enumerated twice, so a lazy sequence that creates new tasks would produce and
-    /// read fresh tasks.
+    /// The tasks are enumerated once, so a lazy sequence that creates new tasks starts each of them
+    /// once.
     /// </summary>
     public static async Task<IEnumerable<T>> ToListAsync<T>(this IEnumerable<Task<T>> tasks)
     {
-        await Task.WhenAll(tasks.ToList());
-        return tasks.Select((Task<T> i) => i.Result).ToList();
+        var list = tasks.ToList();
+        await Task.WhenAll(list);
+        return list.Select((Task<T> i) => i.Result).ToList();
     }
 
     public static async Task<IEnumerable<TResult>> SelectAsync<TSource, TResult>(this Task<IEnumerable<TSource>> task, Func<TSource, TResult> selector)

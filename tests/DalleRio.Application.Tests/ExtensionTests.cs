@@ -59,6 +59,13 @@ public class ExtensionTests
         Assert.Equal(new[] { 4 }, new[] { 1, 2 }.GetAddedItems(new[] { 2, 4 }));
         Assert.Equal(new[] { 1 }, new[] { 1, 2 }.GetDeletedItems(new[] { 2, 4 }));
         Assert.Equal(new[] { 1, 2 }, await new[] { Task.FromResult(1), Task.FromResult(2) }.ToListAsync());
+        var started = 0;
+        Assert.Equal(new[] { 1, 2 }, await new[] { 1, 2 }.Select(i =>
+        {
+            started++;
+            return Task.FromResult(i);
+        }).ToListAsync());
+        Assert.Equal(2, started);
         Assert.Equal(new[] { "1" }, await Task.FromResult<IEnumerable<int>>(new[] { 1 }).SelectAsync(i => i.ToString()));
     }
 
