@@ -143,16 +143,19 @@ namespace DalleRio
         }
 
         public static void ForEachProperty<T>(this object? obj, Action<PropertyInteractor<T>> action,
-            bool recursive = true)
+            bool recursive = true, HashSet<object>? ancestors = null)
         {
-            if (obj.IsNull())
+            // An object that already lies on the path from the root is not walked again, so a
+            // child that refers back to its parent ends the branch.
+            ancestors ??= new HashSet<object>(ReferenceEqualityComparer.Instance);
+            if (obj.IsNull() || !ancestors.Add(obj!))
                 return;
 
             // A collection itself is not inspected; each of its items is walked instead, so
             // properties such as Count never reach the action.
             if (obj is ICollection)
                 foreach (var item in (ICollection) obj!)
-                    item.ForEachProperty(action, recursive);
+                    item.ForEachProperty(action, recursive, ancestors);
             else
                 foreach (var property in obj!.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
                 {
@@ -165,8 +168,10 @@ namespace DalleRio
                     // The value is read after the action ran, so recursion follows whatever the
                     // action set; a null value ends that branch at the null check above.
                     if (recursive && property.PropertyType.IsClass && property.PropertyType != typeof(string))
-                        property.GetValue(obj).ForEachProperty(action, recursive);
+                        property.GetValue(obj).ForEachProperty(action, recursive, ancestors);
                 }
+
+            ancestors.Remove(obj!);
         }
 
         public static IEnumerable<T> GetCustomAttributes<T>(this MemberInfo memberInfo, bool inherit = false)

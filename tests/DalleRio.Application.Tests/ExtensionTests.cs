@@ -136,6 +136,7 @@ public class ExtensionTests
         sample.SetPropertyValue(i => i.Name, "l");
         Assert.Equal("l", sample.GetPropertyValue(i => i.Name));
 
+        sample.Child.Child = sample;
         sample.ForEachProperty<string>(i => i.SetValue(i.GetValue()?.ToUpper()));
         Assert.Equal(new[] { "L", "C", "K" }, new[] { sample.Name, sample.Child.Name, sample.Children[0].Name });
 
