@@ -30,8 +30,9 @@ namespace DalleRio
 
                 var numberToParse = phoneNumberUtil.Parse(phoneInput, regionCode);
                 // Example: "030 1234567" with region DE parses to country code 49 and national
-                // number 301234567, giving "+49301234567".
-                return "+" + numberToParse.CountryCode + numberToParse.NationalNumber;
+                // number 301234567, giving "+49301234567". A leading zero that the number keeps,
+                // as in Italy, stays.
+                return phoneNumberUtil.Format(numberToParse, PhoneNumberFormat.E164);
             }
             catch
             {
@@ -46,9 +47,10 @@ namespace DalleRio
 
             try
             {
-                // With a region given, a leading 0 is dropped before parsing; any exception,
-                // including one from null input, gives false.
-                if (phoneNumber.StartsWith("0") && !regionCode.IsNull())
+                // With a region given, a leading 0 is dropped before parsing only when the number
+                // as written is not valid; any exception, including one from null input, gives false.
+                if (phoneNumber.StartsWith("0") && !regionCode.IsNull()
+                    && !phoneNumberUtil.IsValidNumber(phoneNumberUtil.Parse(phoneNumber, regionCode)))
                 {
                     phoneNumber = phoneNumber.Substring(1);
                 }

@@ -200,6 +200,9 @@ public class ExtensionTests
         Assert.True("+31612345678".IsValidPhoneNumber());
         Assert.False("12".IsValidPhoneNumber("NL"));
         Assert.False(((string)null).IsValidPhoneNumber("NL"));
+        Assert.Equal("+390612345678", "06 1234 5678".FormatPhoneNumber("IT"));
+        Assert.True("06 1234 5678".IsValidPhoneNumber("IT"));
+        Assert.True("0031612345678".IsValidPhoneNumber("NL"));
 
         Assert.Equal("YWJj", await new MemoryStream("abc"u8.ToArray()).ConvertStreamToBase64Async());
         await Assert.ThrowsAsync<ArgumentNullException>(() => ((Stream)null).ConvertStreamToBase64Async());
