@@ -23,6 +23,11 @@ public class UtilitiesTests
         Assert.Equal("Dear Ann from Oslo: 12!", replacer.Replace("Dear $customer.name from $customer.address.city: $total$extra"));
         Assert.Throws<InvalidOperationException>(() => replacer.With("$total", "1"));
         Assert.Throws<InvalidOperationException>(() => replacer.With(new { Total = 1 }));
+
+        var parent = new ExtensionTests.Sample { Name = "p", Child = new ExtensionTests.Sample { Name = "c" } };
+        parent.Child.Child = parent;
+        var withNulls = new AutoReplacer().With(new { Missing = (ExtensionTests.Sample)null, Note = (string)null, Rank = (int?)null }).With(parent);
+        Assert.Equal("[][] p c 0", withNulls.Replace("[$note][$rank] $name $child.name $children.count"));
     }
 
     [Fact]

@@ -43,7 +43,7 @@ namespace DalleRio.Application.Utilities
         {
             if (obj.IsNotNull())
             {
-                GetPropertiesFromObjectRecursive(obj!, null);
+                GetPropertiesFromObjectRecursive(obj!, null, null);
             }
 
             return this;
@@ -64,11 +64,14 @@ namespace DalleRio.Application.Utilities
             return content;
         }
 
-        private void GetPropertiesFromObjectRecursive(object obj, IEnumerable<PropertyInfo> parents)
+        private void GetPropertiesFromObjectRecursive(object obj, IEnumerable<PropertyInfo> parents, IEnumerable<object> owners)
         {
             parents ??= new List<PropertyInfo>();
+            owners = (owners ?? Enumerable.Empty<object>()).Append(obj).ToList();
 
-            var objectProperties = obj.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance).ToList();
+            // Indexers take an argument to read, so they give no key.
+            var objectProperties = obj.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                .Where(i => i.GetIndexParameters().Length == 0).ToList();
             foreach (var objectProperty in objectProperties)
             {
                 var replaceKey = _keyGenerator.Invoke(parents, objectProperty);
@@ -76,11 +79,16 @@ namespace DalleRio.Application.Utilities
                 if (objectProperty.PropertyType.IsClass && objectProperty.PropertyType != typeof(string))
                 {
                     var newObj = objectProperty.GetValue(obj);
-                    GetPropertiesFromObjectRecursive(newObj!, parents.ToList().Append(objectProperty));
+                    // A null object, or one that already owns this property further up, adds no keys.
+                    if (newObj != null && !owners.Any(i => ReferenceEquals(i, newObj)))
+                    {
+                        GetPropertiesFromObjectRecursive(newObj, parents.ToList().Append(objectProperty), owners);
+                    }
                 }
                 else
                 {
-                    var replaceValue = objectProperty.GetValue(obj).ToString()!;
+                    // A null value is replaced with an empty text.
+                    var replaceValue = objectProperty.GetValue(obj)?.ToString() ?? string.Empty;
 
                     if (_valuesToReplace.ContainsKey(replaceKey))
                     {
