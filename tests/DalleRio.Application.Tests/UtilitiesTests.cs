@@ -63,6 +63,7 @@ public class UtilitiesTests
         var (baseColor, secondaryColors) = ColorExtractor.ExtractColors(image, 1);
         Assert.Equal(new Rgb24(133, 0, 66), baseColor);
         Assert.Single(secondaryColors);
+        Assert.Equal(new Rgb24(0, 0, 0), ColorExtractor.ExtractColors(Base64Png(new Rgb24(255, 255, 255), new Rgb24(0, 0, 0)), 2).baseColor);
         var mostlyRed = Base64Png(Enumerable.Repeat(red, 9).Append(blue).ToArray());
         for (var run = 0; run < 100; run++)
         {

@@ -101,7 +101,9 @@ namespace DalleRio.Application.Utilities
 
             for (int i = 0; i < k; i++)
             {
-                clusters.Add(new Cluster { Centroid = colors[random.Next(colors.Count)] });
+                // With every pixel filtered out, the centroids stay black, as GetCentroid gives
+                // for an empty cluster.
+                clusters.Add(new Cluster { Centroid = colors.ElementAtOrDefault(random.Next(colors.Count)) });
             }
 
             bool changed;
