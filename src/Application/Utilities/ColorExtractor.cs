@@ -12,7 +12,7 @@ namespace DalleRio.Application.Utilities
     {
         public static (Rgb24 baseColor, List<Rgb24> secondaryColors) ExtractColors(string? base64Image, int colorCount = 6)
         {
-            Image<Rgb24> image = LoadImageFromBase64(base64Image);
+            using Image<Rgb24> image = LoadImageFromBase64(base64Image);
             List<Rgb24> colors = new();
 
             for (int y = 0; y < image.Height; y++)
