@@ -173,14 +173,14 @@ public static class BindingEngine
 
             if (bindingType == BindingTypes.Multiple)
             {
-                foreach (var bindings in orderedBindings)
+                foreach (var binding in orderedBindings)
                 {
-                    var serviceDescriptor = bindings.Factory.IsNull()
-                       ? new ServiceDescriptor(item.ServiceType, bindings.Implementation, bindings.Lifetime)
-                       : new ServiceDescriptor(item.ServiceType, bindings.Factory, bindings.Lifetime);
+                    var serviceDescriptor = binding.Factory.IsNull()
+                       ? new ServiceDescriptor(item.ServiceType, binding.Implementation, binding.Lifetime)
+                       : new ServiceDescriptor(item.ServiceType, binding.Factory, binding.Lifetime);
 
                     services.Add(serviceDescriptor);
-                    LogAddService(serviceDescriptor, bindingType, bindings.Priority, bindings.Factory);
+                    LogAddService(serviceDescriptor, bindingType, binding.Priority, binding.Factory);
                 }
             }
             else

@@ -5,18 +5,18 @@ namespace DalleRio.Application.Clients;
 /// </summary>
 public class BaseMessageHandler : DelegatingHandler
 {
-    private readonly IEnumerable<IDefaultHeaderProvider> _headerProviderss;
+    private readonly IEnumerable<IDefaultHeaderProvider> _headerProviders;
 
     public BaseMessageHandler(IEnumerable<IDefaultHeaderProvider> headerProviders)
     {
         // Sorting is deferred, so it is re-evaluated on every enumeration.
-        _headerProviderss = headerProviders.OrderByDescending(i => i.Priority);
+        _headerProviders = headerProviders.OrderByDescending(i => i.Priority);
     }
 
     protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request,
         CancellationToken cancellationToken)
     {
-        foreach (var headerProvider in _headerProviderss)
+        foreach (var headerProvider in _headerProviders)
         {
             // Each provider may replace the request; the next one sees the replacement.
             request = await headerProvider.WriteAsync(request);
@@ -24,7 +24,7 @@ public class BaseMessageHandler : DelegatingHandler
 
         var httpResponseMessage = await base.SendAsync(request, cancellationToken);
 
-        foreach (var headerProvider in _headerProviderss)
+        foreach (var headerProvider in _headerProviders)
         {
             var result = await headerProvider.ReadAsync(httpResponseMessage);
 

@@ -47,21 +47,21 @@ public class Week
         DayOfWeek firstDayOfWeek = DayOfWeek.Monday, CalendarWeekRule rule = CalendarWeekRule.FirstFullWeek,
         GregorianCalendarTypes calendarType = GregorianCalendarTypes.Localized)
     {
-        var pcal = new GregorianCalendar(calendarType);
+        var calendar = new GregorianCalendar(calendarType);
 
         var weeks = new List<Week>();
 
         // gets the first week
         var day = start;
-        var currentWeek = pcal.GetWeekOfYear(day, rule, firstDayOfWeek);
+        var currentWeek = calendar.GetWeekOfYear(day, rule, firstDayOfWeek);
 
-        // move day to the first day of the week using pcal
+        // move day to the first day of the week
         do
         {
             // Steps back until the week number changes, then forward one day, landing on the first
             // day of start's week.
             day = day.AddDays(-1);
-        } while (currentWeek == pcal.GetWeekOfYear(day, rule, firstDayOfWeek));
+        } while (currentWeek == calendar.GetWeekOfYear(day, rule, firstDayOfWeek));
 
         day = day.AddDays(1);
         var weekStart = day;
@@ -71,11 +71,10 @@ public class Week
         while (day < end)
         {
             day = day.AddDays(1);
-            if (currentWeek != pcal.GetWeekOfYear(day, rule, firstDayOfWeek))
+            if (currentWeek != calendar.GetWeekOfYear(day, rule, firstDayOfWeek))
             {
-                var w = new Week(weekStart, day.AddDays(-1), currentWeek);
-                weeks.Add(w);
-                currentWeek = pcal.GetWeekOfYear(day, rule, firstDayOfWeek);
+                weeks.Add(new Week(weekStart, day.AddDays(-1), currentWeek));
+                currentWeek = calendar.GetWeekOfYear(day, rule, firstDayOfWeek);
                 weekStart = day;
             }
         }
@@ -87,7 +86,7 @@ public class Week
 
         // Otherwise the trailing week is extended forward to its calendar end, which may lie after
         // end.
-        while (currentWeek == pcal.GetWeekOfYear(day, rule, firstDayOfWeek))
+        while (currentWeek == calendar.GetWeekOfYear(day, rule, firstDayOfWeek))
             day = day.AddDays(1);
 
         weeks.Add(new Week(weekStart, day.AddDays(-1), currentWeek));

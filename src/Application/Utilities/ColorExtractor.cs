@@ -138,10 +138,10 @@ namespace DalleRio.Application.Utilities
                 changed = false;
                 foreach (var cluster in clusters)
                 {
-                    var oldCentroid = GetCentroid(cluster.Points);
-                    if (!oldCentroid.Equals(cluster.Centroid))
+                    var newCentroid = GetCentroid(cluster.Points);
+                    if (!newCentroid.Equals(cluster.Centroid))
                     {
-                        cluster.Centroid = oldCentroid;
+                        cluster.Centroid = newCentroid;
                         changed = true;
                     }
                 }
