@@ -14,12 +14,11 @@ public static class BooleanExtensions
 	/// </summary>
 	public static bool NullAsTrue(this bool? value)
 	{
-		bool? val = value;
-		if (!val.HasValue)
+		if (!value.HasValue)
 		{
 			return true;
 		}
-		return val.GetValueOrDefault();
+		return value.GetValueOrDefault();
 	}
 
 	/// <summary>

@@ -26,8 +26,7 @@ public static class DateTimeExtensions
 	{
 		// Shows only the time when the value's date equals today's UTC date; the comparison uses
 		// the raw date before any time zone conversion.
-		string result = ((!(datetime.Date == DateTime.UtcNow.Date)) ? (CultureInfoExtensions.ShortDate(datetime, cultureInfo, timeZoneInfo) + " " + CultureInfoExtensions.ShortTime(datetime, cultureInfo, timeZoneInfo)) : CultureInfoExtensions.ShortTime(datetime, cultureInfo, timeZoneInfo));
-		return result;
+		return datetime.Date != DateTime.UtcNow.Date ? datetime.ShortDate(cultureInfo, timeZoneInfo) + " " + datetime.ShortTime(cultureInfo, timeZoneInfo) : datetime.ShortTime(cultureInfo, timeZoneInfo);
 	}
 
 	/// <summary>

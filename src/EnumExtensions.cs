@@ -32,7 +32,7 @@ public static class EnumExtensions
 
     public static bool IsAnyOf<TEnum>(this TEnum @enum, params TEnum[] enums) where TEnum : struct
     {
-        return enums.Any((TEnum i) => @enum.Equals(i));
+        return enums.Any(i => @enum.Equals(i));
     }
 
     /// <summary>

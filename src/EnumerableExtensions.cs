@@ -154,7 +154,7 @@ public static class EnumerableExtensions
     {
         var list = tasks.ToList();
         await Task.WhenAll(list);
-        return list.Select((Task<T> i) => i.Result).ToList();
+        return list.Select(i => i.Result).ToList();
     }
 
     public static async Task<IEnumerable<TResult>> SelectAsync<TSource, TResult>(this Task<IEnumerable<TSource>> task, Func<TSource, TResult> selector)

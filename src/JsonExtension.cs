@@ -76,8 +76,7 @@ namespace DalleRio
                 JsonSerializerOptions options)
             {
                 // A Type is written as its assembly-qualified name string.
-                var aqn = value.AssemblyQualifiedName;
-                writer.WriteStringValue(aqn);
+                writer.WriteStringValue(value.AssemblyQualifiedName);
             }
         }
     }

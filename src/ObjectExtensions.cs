@@ -54,12 +54,10 @@ namespace DalleRio
         {
             if (!obj.IsNull())
             {
-                IEnumerable<T> objects = new List<T>
+                return new List<T>
                 {
                     obj!
                 };
-
-                return objects;
             }
 
             return Enumerable.Empty<T>();

@@ -29,7 +29,7 @@ public class ValidationException : Exception
         foreach (var failureGroup in failures.GroupBy(e => e.PropertyName, e => e.ErrorMessage))
         {
             var propertyName = failureGroup.Key;
-            var propertyFailures = failureGroup.ToArray().Distinct().ToArray();
+            var propertyFailures = failureGroup.Distinct().ToArray();
 
             Failures.Add(propertyName, propertyFailures);
         }
