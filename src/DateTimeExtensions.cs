@@ -9,7 +9,7 @@ public static class DateTimeExtensions
 	/// The kind of dateTime is ignored when subtracting, so a local value is counted as if it were
 	/// UTC.
 	/// </summary>
-	private static readonly DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).Date;
+	private static readonly DateTime epoch = DateTime.UnixEpoch;
 
 	public static long ToMilisecondsEpochTimeStamp(this DateTime dateTime)
 	{

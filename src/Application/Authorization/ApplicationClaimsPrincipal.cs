@@ -105,11 +105,11 @@ public class ApplicationClaimsPrincipal : ClaimsPrincipal
 			// Unauthenticated users get Explicit, which makes Claims skip role expansion.
 			if (!IsAuthenticated) return ApplicationRoleTypes.Explicit;
 			// Reads the role through the base lookup, not the overridden Claims, because Claims
-			// itself calls Role and would recurse. A missing role claim falls back to the flag
-			// value 1; a non-numeric value throws.
-			return _applicationRoleTypes ??= (ApplicationRoleTypes)(base.HasClaim(i => i.Type == ApplicationClaims.System.Role.Type)
-				? long.Parse(base.FindFirst(ApplicationClaims.System.Role.Type)!.Value)
-				: 1L);
+			// itself calls Role and would recurse. A missing role claim falls back to Employee; a
+			// non-numeric value throws.
+			return _applicationRoleTypes ??= base.HasClaim(i => i.Type == ApplicationClaims.System.Role.Type)
+				? (ApplicationRoleTypes)long.Parse(base.FindFirst(ApplicationClaims.System.Role.Type)!.Value)
+				: ApplicationRoleTypes.Employee;
 		}
 	}
 

@@ -75,7 +75,7 @@ public sealed class ApplicationClaim
 		return new Claim(
 			type: Type,
 			value: Value,
-			valueType: int.TryParse(Value, out _) ? "http://www.w3.org/2001/XMLSchema#integer64" : "http://www.w3.org/2001/XMLSchema#string"
+			valueType: int.TryParse(Value, out _) ? ClaimValueTypes.Integer64 : ClaimValueTypes.String
 		);
 	}
 }
