@@ -58,7 +58,7 @@ public static class EnumExtensions
 
     /// <summary>
     /// Lower-cases the first character and puts a dash before each later upper-case character. A
-    /// space becomes a dash, so "DalleRio" gives "cash--desk". Digits count as upper case because
+    /// space becomes a dash, so "Dalle Rio" gives "dalle--rio". Digits count as upper case because
     /// ToUpper leaves them unchanged.
     /// </summary>
     public static string Dashify(this string s)
@@ -101,7 +101,7 @@ public static class EnumExtensions
 
     /// <summary>
     /// Upper-cases the first character and every character after a dash or space, and drops the
-    /// separators: "dallerio" gives "DalleRio". Only the first character of the result is forced
+    /// separators: "dalle-rio" gives "DalleRio". Only the first character of the result is forced
     /// to upper case, so a dash there is kept.
     /// </summary>
     public static string Undashify(this string s)

@@ -24,7 +24,7 @@ public class MemoryCache : ICache
     }
 
     /// <summary>
-    ///     List of cache keys because IMemeryCache doesn't provide a way to list all keys.
+    ///     List of cache keys because IMemoryCache doesn't provide a way to list all keys.
     /// </summary>
     private readonly List<string> _keys = new();
 
