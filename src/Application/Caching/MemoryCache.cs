@@ -65,9 +65,7 @@ public class MemoryCache : ICache
 
         // Listed only once the entry is stored, so an old entry's eviction callback that runs
         // before then cannot drop the key of the new one.
-        lock (_keys)
-            if (!_keys.Contains(key))
-                _keys.Add(key);
+        ListKey(key);
 
         return value;
     }
@@ -97,9 +95,7 @@ public class MemoryCache : ICache
         });
 
         // Listed only once the entry is stored, as in GetOrCreateAsync.
-        lock (_keys)
-            if (!_keys.Contains(key))
-                _keys.Add(key);
+        ListKey(key);
 
         return value;
     }
@@ -117,9 +113,7 @@ public class MemoryCache : ICache
     {
         _memoryCache.Set(key, value);
 
-        lock (_keys)
-            if (!_keys.Contains(key))
-                _keys.Add(key);
+        ListKey(key);
 
         return Task.CompletedTask;
     }
@@ -145,6 +139,13 @@ public class MemoryCache : ICache
 
     public async Task RemoveAsync(IEnumerable<string> cacheKeys)
         => await Task.WhenAll(cacheKeys.Select(RemoveAsync));
+
+    private void ListKey(string key)
+    {
+        lock (_keys)
+            if (!_keys.Contains(key))
+                _keys.Add(key);
+    }
 
     private void HandlePostEviction(object key, object value, EvictionReason reason, object state)
     {
