@@ -141,11 +141,16 @@ namespace DalleRio
         }
 
         public static void ForEachProperty<T>(this object? obj, Action<PropertyInteractor<T>> action,
-            bool recursive = true, HashSet<object>? ancestors = null)
+            bool recursive = true)
+        {
+            obj.ForEachProperty(action, recursive, new HashSet<object>(ReferenceEqualityComparer.Instance));
+        }
+
+        private static void ForEachProperty<T>(this object? obj, Action<PropertyInteractor<T>> action,
+            bool recursive, HashSet<object> ancestors)
         {
             // An object that already lies on the path from the root is not walked again, so a
             // child that refers back to its parent ends the branch.
-            ancestors ??= new HashSet<object>(ReferenceEqualityComparer.Instance);
             if (obj.IsNull() || !ancestors.Add(obj!))
                 return;
 
